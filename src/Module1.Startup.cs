@@ -27,9 +27,9 @@ internal partial class Module1
 	// The per-process exit table: its size in entries, and its begin and end, stored encoded.
 	internal static uint abd;
 
-	internal static unsafe delegate*<void>* abe;
+	internal static unsafe void** abe;
 
-	internal static unsafe delegate*<void>* abf;
+	internal static unsafe void** abf;
 
 	// uint.MaxValue outside DllMain.
 	internal static uint __native_dllmain_reason = uint.MaxValue;
@@ -171,8 +171,8 @@ internal partial class Module1
 	internal unsafe static int _atexit_m(delegate*<void> func)
 	{
 		fixed (uint* size = &abd)
-		fixed (delegate*<void>** end = &abf)
-		fixed (delegate*<void>** begin = &abe)
+		fixed (void*** end = &abf)
+		fixed (void*** begin = &abe)
 		{
 			return _atexit_helper(func, size, end, begin);
 		}
@@ -185,8 +185,8 @@ internal partial class Module1
 	internal unsafe static void _exit_callback()
 	{
 		fixed (uint* size = &abd)
-		fixed (delegate*<void>** end = &abf)
-		fixed (delegate*<void>** begin = &abe)
+		fixed (void*** end = &abf)
+		fixed (void*** begin = &abe)
 		{
 			RunExitTable(size, end, begin);
 		}
@@ -199,8 +199,8 @@ internal partial class Module1
 	internal unsafe static void _app_exit_callback()
 	{
 		fixed (uint* size = &__exit_list_size_app_domain)
-		fixed (delegate*<void>** end = &__onexitend_app_domain)
-		fixed (delegate*<void>** begin = &__onexitbegin_app_domain)
+		fixed (void*** end = &__onexitend_app_domain)
+		fixed (void*** begin = &__onexitbegin_app_domain)
 		{
 			RunExitTable(size, end, begin);
 		}
@@ -208,19 +208,19 @@ internal partial class Module1
 
 	// Each entry is cleared before it runs, so none runs twice. The table's lock reference, taken
 	// when the table was set up, is given back.
-	private unsafe static void RunExitTable(uint* size, delegate*<void>** pend, delegate*<void>** pbegin)
+	private unsafe static void RunExitTable(uint* size, void*** pend, void*** pbegin)
 	{
 		if (*size == 0u)
 		{
 			return;
 		}
-		delegate*<void>* begin = (delegate*<void>*)DecodePointer(*pbegin);
-		delegate*<void>* end = (delegate*<void>*)DecodePointer(*pend);
+		void** begin = (void**)DecodePointer(*pbegin);
+		void** end = (void**)DecodePointer(*pend);
 		if (begin != null && end != null)
 		{
 			while (--end >= begin)
 			{
-				delegate*<void> func = *end;
+				delegate*<void> func = (delegate*<void>)*end;
 				*end = null;
 				if (func != null)
 				{
@@ -229,7 +229,7 @@ internal partial class Module1
 			}
 			Marshal.FreeHGlobal(new IntPtr(begin));
 		}
-		*pbegin = (delegate*<void>*)EncodePointer(null);
+		*pbegin = (void**)EncodePointer(null);
 		*pend = *pbegin;
 		*size = 0u;
 		TerminateLock();

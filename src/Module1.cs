@@ -35,11 +35,13 @@ internal partial class Module1
 	[FixedAddressValueType]
 	internal static uint __exit_list_size_app_domain;
 
+	// The exit tables hold function pointers as void*: Mono 6.8 cannot compile a pointer to a
+	// function pointer type.
 	[FixedAddressValueType]
-	internal static unsafe delegate*<void>* __onexitbegin_app_domain;
+	internal static unsafe void** __onexitbegin_app_domain;
 
 	[FixedAddressValueType]
-	internal static unsafe delegate*<void>* __onexitend_app_domain;
+	internal static unsafe void** __onexitend_app_domain;
 
 	[FixedAddressValueType]
 	internal static unsafe void* lockHandle;
@@ -3111,7 +3113,7 @@ internal partial class Module1
 	/// ran out.
 	/// </summary>
 	[SecurityCritical]
-	internal unsafe static int _atexit_helper(delegate*<void> func, uint* __pexit_list_size, delegate*<void>** __ponexitend_e, delegate*<void>** __ponexitbegin_e)
+	internal unsafe static int _atexit_helper(delegate*<void> func, uint* __pexit_list_size, void*** __ponexitend_e, void*** __ponexitbegin_e)
 	{
 		if (func == null)
 		{
@@ -3126,8 +3128,8 @@ internal partial class Module1
 				{
 					// The pointers are decoded, changed and re-encoded while the lock is held, so
 					// no other registration sees a half-updated table.
-					delegate*<void>* begin = (delegate*<void>*)DecodePointer(*__ponexitbegin_e);
-					delegate*<void>* end = (delegate*<void>*)DecodePointer(*__ponexitend_e);
+					void** begin = (void**)DecodePointer(*__ponexitbegin_e);
+					void** end = (void**)DecodePointer(*__ponexitend_e);
 					// used is in bytes and entries are 4-byte pointers, so used >> 2 is the entry
 					// count. The table counts as full once that count reaches the stored size.
 					int used = (int)((byte*)end - (byte*)begin);
@@ -3141,26 +3143,26 @@ internal partial class Module1
 							uint bytes = *__pexit_list_size * 4u;
 							uint growth = bytes < 2048u ? bytes : 2048u;
 							IntPtr grown = Marshal.ReAllocHGlobal(new IntPtr(begin), new IntPtr((int)(bytes + growth)));
-							end = (delegate*<void>*)((byte*)grown.ToPointer() + used);
-							begin = (delegate*<void>*)grown.ToPointer();
+							end = (void**)((byte*)grown.ToPointer() + used);
+							begin = (void**)grown.ToPointer();
 							uint size = *__pexit_list_size;
 							*__pexit_list_size = size + (512u < size ? 512u : size);
 						}
 						catch (OutOfMemoryException)
 						{
 							IntPtr grown = Marshal.ReAllocHGlobal(new IntPtr(begin), new IntPtr((int)(*__pexit_list_size * 4u + 8u)));
-							end = (delegate*<void>*)((byte*)grown.ToPointer() - (byte*)begin + (byte*)end);
-							begin = (delegate*<void>*)grown.ToPointer();
+							end = (void**)((byte*)grown.ToPointer() - (byte*)begin + (byte*)end);
+							begin = (void**)grown.ToPointer();
 							*__pexit_list_size = *__pexit_list_size + 4u;
 						}
 					}
-					*end = func;
+					*end = (void*)func;
 					end++;
 					// registered stays null if any step above threw OutOfMemoryException, and that
 					// turns into -1 below.
 					registered = func;
-					*__ponexitbegin_e = (delegate*<void>*)EncodePointer(begin);
-					*__ponexitend_e = (delegate*<void>*)EncodePointer(end);
+					*__ponexitbegin_e = (void**)EncodePointer(begin);
+					*__ponexitend_e = (void**)EncodePointer(end);
 				}
 				catch (OutOfMemoryException)
 				{
@@ -3187,7 +3189,7 @@ internal partial class Module1
 		{
 			// 128 bytes hold 32 four-byte entries. begin equal to end means the table is empty.
 			IntPtr table = Marshal.AllocHGlobal(128);
-			abe = (delegate*<void>*)EncodePointer(table.ToPointer());
+			abe = (void**)EncodePointer(table.ToPointer());
 			abf = abe;
 			abd = 32u;
 			result = 1;
@@ -3204,7 +3206,7 @@ internal partial class Module1
 		if (InitializeLock())
 		{
 			IntPtr table = Marshal.AllocHGlobal(128);
-			__onexitbegin_app_domain = (delegate*<void>*)EncodePointer(table.ToPointer());
+			__onexitbegin_app_domain = (void**)EncodePointer(table.ToPointer());
 			__onexitend_app_domain = __onexitbegin_app_domain;
 			__exit_list_size_app_domain = 32u;
 		}
