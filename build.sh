@@ -41,5 +41,8 @@ fi
 
 runner="$(dotnet nuget locals global-packages -l | sed 's/^global-packages: //')/xunit.runner.console/2.9.3/tools/net48"
 cd tests/GardaLin.Tests/bin/Release/net48
+status=0
 LD_LIBRARY_PATH="$mono/usr/lib" "$mono/usr/bin/mono-sgen" --config "$mono/config" \
-    "$runner/xunit.console.x86.exe" GardaLin.Tests.dll -noshadow -parallel none
+    "$runner/xunit.console.x86.exe" GardaLin.Tests.dll -noshadow -parallel none -xml results.xml || status=$?
+sed -n 's/.*<assembly [^>]* passed="\([0-9]*\)" failed="\([0-9]*\)".*/\1 passed, \2 failed/p' results.xml
+exit $status

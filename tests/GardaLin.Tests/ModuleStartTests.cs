@@ -30,8 +30,7 @@ public unsafe class ModuleStartTests
         // The per-process table holds aht, the static CAtlReleaseManagedClassFactories' destructor.
         Assert.Equal(32u, Module1.abd);
         Assert.Equal(1, Entries(Module1.abe, Module1.abf));
-        delegate*<void> registered = (delegate*<void>)*(void**)Module1.DecodePointer(Module1.abe);
-        Assert.True(registered == (delegate*<void>)&Module1.aht);
+        Assert.True(*(void**)Module1.DecodePointer(Module1.abe) == (void*)(delegate*<void>)&Module1.aht);
     }
 
     [Fact]
