@@ -24,7 +24,8 @@ fi
 mono="$root/.tools/mono-$arch"
 if [ ! -x "$mono/usr/bin/mono-sgen" ]; then
     rm -rf "$mono" && mkdir -p "$mono/debs"
-    (cd "$mono/debs" && apt-get download "mono-runtime-sgen:$arch" "mono-runtime-common:$arch")
+    (cd "$mono/debs" && { apt-get download "mono-runtime-sgen:$arch" "mono-runtime-common:$arch" ||
+        { apt-get update && apt-get download "mono-runtime-sgen:$arch" "mono-runtime-common:$arch"; }; })
     for deb in "$mono"/debs/*.deb; do dpkg-deb -x "$deb" "$mono"; done
     sed "s|\$mono_libdir|$mono/usr/lib|g" "$mono/etc/mono/config" > "$mono/config"
 fi

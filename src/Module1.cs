@@ -3150,7 +3150,7 @@ internal partial class Module1
 						}
 						catch (OutOfMemoryException)
 						{
-							IntPtr grown = Marshal.ReAllocHGlobal(new IntPtr(begin), new IntPtr((int)(*__pexit_list_size * 4u + 8u)));
+							IntPtr grown = Marshal.ReAllocHGlobal(new IntPtr(begin), new IntPtr((int)(*__pexit_list_size * 4u + 16u)));
 							end = (void**)((byte*)grown.ToPointer() - (byte*)begin + (byte*)end);
 							begin = (void**)grown.ToPointer();
 							*__pexit_list_size = *__pexit_list_size + 4u;

@@ -1,4 +1,5 @@
 using System;
+using System.Runtime.InteropServices;
 
 namespace GardaLin
 {
@@ -56,7 +57,7 @@ namespace GardaLin
                     byte* fields = (byte*)&windowClass;
                     *(uint*)fields = (uint)sizeof(tagWNDCLASSEXW);
                     *(uint*)(fields + 4) = 3u;
-                    *(IntPtr*)(fields + 8) = System.Runtime.InteropServices.Marshal.GetFunctionPointerForDelegate(s_windowProc);
+                    *(IntPtr*)(fields + 8) = Marshal.GetFunctionPointerForDelegate(s_windowProc);
                     *(HINSTANCE__**)(fields + 20) = instance;
                     *(char**)(fields + 40) = className;
                     // A second registration fails with the class already there, which is fine.
