@@ -33,25 +33,23 @@ int32_t WINAPI MulDiv(int32_t a, int32_t b, int32_t c)
     return negative ? -(int32_t)quotient : (int32_t)quotient;
 }
 
-/* Pointers are XORed with a per-process cookie, so Decode(Encode(p)) == p. */
-static uintptr_t cookie(void)
+/* Pointers are XORed with a per-process cookie, set when the library loads, so
+ * Decode(Encode(p)) == p on every thread. */
+static void __attribute__((constructor)) set_cookie(void)
 {
-    if (pointer_cookie == 0) {
-        struct timespec now;
-        clock_gettime(CLOCK_MONOTONIC, &now);
-        pointer_cookie = ((uintptr_t)now.tv_nsec ^ (uintptr_t)&now ^ 0x5a5a5a5au) | 1u;
-    }
-    return pointer_cookie;
+    struct timespec now;
+    clock_gettime(CLOCK_MONOTONIC, &now);
+    pointer_cookie = ((uintptr_t)now.tv_nsec ^ (uintptr_t)&now ^ 0x5a5a5a5au) | 1u;
 }
 
 void *WINAPI EncodePointer(void *ptr)
 {
-    return (void *)((uintptr_t)ptr ^ cookie());
+    return (void *)((uintptr_t)ptr ^ pointer_cookie);
 }
 
 void *WINAPI DecodePointer(void *ptr)
 {
-    return (void *)((uintptr_t)ptr ^ cookie());
+    return (void *)((uintptr_t)ptr ^ pointer_cookie);
 }
 
 int32_t WINAPI lstrlenW(const uint16_t *text)
