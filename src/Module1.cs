@@ -182,7 +182,7 @@ internal partial class Module1
 	[SuppressUnmanagedCodeSecurity]
 	internal static extern unsafe void delete([In] void* p);
 
-	[DllImport("msvcp100.dll", EntryPoint = "?what@exception@std@@UBEPBDXZ", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+	[DllImport("msvcp100.dll", EntryPoint = "??1exception@std@@UAE@XZ", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
 	internal static extern unsafe void DestroyException([In] std.exception* _This);
@@ -1935,8 +1935,11 @@ internal partial class Module1
 		{
 			libvlc_media_list_t* mediaList = *(libvlc_media_list_t**)((byte*)holder + 16);
 			libvlc_media_list_lock(mediaList);
-			if (libvlc_media_list_item_at_index(*(libvlc_media_list_t**)((byte*)holder + 16), pos) != null)
+			libvlc_media_t* media = libvlc_media_list_item_at_index(*(libvlc_media_list_t**)((byte*)holder + 16), pos);
+			if (media != null)
 			{
+				// The lookup retains the item; release that reference before removing it.
+				libvlc_media_release(media);
 				libvlc_media_list_remove_index(*(libvlc_media_list_t**)((byte*)holder + 16), pos);
 			}
 			libvlc_media_list_unlock(*(libvlc_media_list_t**)((byte*)holder + 16));

@@ -293,7 +293,10 @@ namespace GardaLin
                         IntPtr defaultBackBuffer = new IntPtr();
                         // A null pointer detaches the old image from the surface it was showing.
                         defaultBackBuffer = IntPtr.Zero;
+                        // D3DImage throws unless SetBackBuffer runs between Lock and Unlock.
+                        m_d3dImage.Lock();
                         m_d3dImage.SetBackBuffer(D3DResourceType.IDirect3DSurface9, defaultBackBuffer);
+                        m_d3dImage.Unlock();
                     }
 
                     // Set the new value
