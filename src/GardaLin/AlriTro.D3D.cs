@@ -130,10 +130,10 @@ namespace GardaLin
                 _videoMemTexture = null;
             }
 
-            if (_renderTargetTextue != null)
+            if (_renderTargetTexture != null)
             {
-                Release(_renderTargetTextue);
-                _renderTargetTextue = null;
+                Release(_renderTargetTexture);
+                _renderTargetTexture = null;
             }
 
             m_areSurfacesInitialized = false;
@@ -159,7 +159,7 @@ namespace GardaLin
             {
                 width = _mediaWidth;
                 height = _mediaHeight;
-                fourcc = _meidaFourcc;
+                fourcc = _mediaFourcc;
             }
             finally
             {
@@ -199,11 +199,11 @@ namespace GardaLin
             if (hr >= 0)
             {
                 hr = createRenderTarget(device, (uint)width, (uint)height, _D3DFORMAT.D3DFMT_X8R8G8B8, 0, 0u, 0, &renderTarget, null);
-                _renderTargetTextue = renderTarget;
+                _renderTargetTexture = renderTarget;
             }
             if (hr >= 0)
             {
-                hr = GetDesc(_renderTargetTextue, desc);
+                hr = GetDesc(_renderTargetTexture, desc);
             }
             if (hr < 0)
             {
@@ -264,7 +264,7 @@ namespace GardaLin
                 device, _systemMemTexture, null, _videoMemTexture, null);
             // Black bars.
             ((delegate* unmanaged[Stdcall]<IDirect3DDevice9Ex*, IDirect3DSurface9*, tagRECT*, uint, int>)Method(device, 35))(
-                device, _renderTargetTextue, null, 0xFF000000u);
+                device, _renderTargetTexture, null, 0xFF000000u);
 
             tagRECT area;
             if (rect != null)
@@ -290,9 +290,9 @@ namespace GardaLin
                 }
             }
             ((delegate* unmanaged[Stdcall]<IDirect3DDevice9Ex*, IDirect3DSurface9*, tagRECT*, IDirect3DSurface9*, tagRECT*, int, int>)Method(device, 34))(
-                device, _videoMemTexture, null, _renderTargetTextue, &target, D3DTEXF_LINEAR);
+                device, _videoMemTexture, null, _renderTargetTexture, &target, D3DTEXF_LINEAR);
 
-            return (IntPtr)_renderTargetTextue;
+            return (IntPtr)_renderTargetTexture;
         }
     }
 }

@@ -8,7 +8,7 @@ namespace GardaLin
     {
         // The sink's callbacks, called by the player's native code (cdecl).
         [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
-        private delegate void OpenVideoCallback(int mediaWidth, int mediaHeight, uint meidaFourcc);
+        private delegate void OpenVideoCallback(int mediaWidth, int mediaHeight, uint mediaFourcc);
 
         [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
         private delegate void CloseVideoCallback();

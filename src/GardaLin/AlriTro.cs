@@ -28,12 +28,12 @@ namespace GardaLin
         protected bool m_areSurfacesInitialized;
         protected bool m_shouldSkipRender;
         protected readonly ReaderWriterLockSlim _dataLock;
-        protected uint _meidaFourcc;
+        protected uint _mediaFourcc;
         protected int _mediaWidth;
         protected int _mediaHeight;
         protected unsafe IDirect3DSurface9* _systemMemTexture;
         protected unsafe IDirect3DSurface9* _videoMemTexture;
-        protected unsafe IDirect3DSurface9* _renderTargetTextue;
+        protected unsafe IDirect3DSurface9* _renderTargetTexture;
         protected unsafe IVLCPlayerHolder* _playerHolder;
         protected unsafe tagVLCPlayerHolderEventSink* _playerHolderEventSink;
         protected GCHandle _onOpenVideoCallbackDNHandle;
@@ -80,8 +80,8 @@ namespace GardaLin
         /// </summary>
         /// <param name="mediaWidth">Video width</param>
         /// <param name="mediaHeight">Video height width</param>
-        /// <param name="meidaFourcc">FourCC in VLC</param>
-        public void onOpenVideo(int mediaWidth, int mediaHeight, uint meidaFourcc)
+        /// <param name="mediaFourcc">FourCC in VLC</param>
+        public void onOpenVideo(int mediaWidth, int mediaHeight, uint mediaFourcc)
         {
             // Width, height and FourCC change under one write lock, so a reader holding the read
             // lock never sees a mix of old and new values.
@@ -89,7 +89,7 @@ namespace GardaLin
 
             this._mediaWidth = mediaWidth;
             this._mediaHeight = mediaHeight;
-            this._meidaFourcc = meidaFourcc;
+            this._mediaFourcc = mediaFourcc;
 
             this._dataLock.ExitWriteLock();
         }
@@ -114,7 +114,7 @@ namespace GardaLin
         /// </summary>
         public void onChangedState(Int32 state)
         {
-            m_StateChangedEventHandler((Int32)(state));
+            m_StateChangedEventHandler(state);
         }
 
         #endregion
@@ -161,9 +161,9 @@ namespace GardaLin
             return hr;
         }
 
-        public _D3DFORMAT getTextureFormat(uint meidaFourcc)
+        public _D3DFORMAT getTextureFormat(uint mediaFourcc)
         {
-            switch (meidaFourcc)
+            switch (mediaFourcc)
             {
                 case FOURCC_RV24:
                     return _D3DFORMAT.D3DFMT_R8G8B8;
@@ -234,7 +234,7 @@ namespace GardaLin
         /// These D3D resources will be recreated lazily when they are needed again.
         /// </summary>
         /// <param name="sender">D3DImage that is sourcing the event</param>
-        /// <param name="e">FrontBufferAvaialble dependency property</param>
+        /// <param name="e">IsFrontBufferAvailable dependency property</param>
         public void D3DImageFrontBufferAvailableChangedHandler(object sender, DependencyPropertyChangedEventArgs e)
         {
             // The front buffer is lost, so every D3D resource is released and frames are dropped
@@ -290,12 +290,10 @@ namespace GardaLin
                         tmpTexture.IsFrontBufferAvailableChanged -= this.m_frontBufferAvailableChanged;
 
                         // release 3D backbuffer
-                        IntPtr defaultBackBuffer = new IntPtr();
                         // A null pointer detaches the old image from the surface it was showing.
-                        defaultBackBuffer = IntPtr.Zero;
                         // D3DImage throws unless SetBackBuffer runs between Lock and Unlock.
                         m_d3dImage.Lock();
-                        m_d3dImage.SetBackBuffer(D3DResourceType.IDirect3DSurface9, defaultBackBuffer);
+                        m_d3dImage.SetBackBuffer(D3DResourceType.IDirect3DSurface9, IntPtr.Zero);
                         m_d3dImage.Unlock();
                     }
 
@@ -348,7 +346,7 @@ namespace GardaLin
                 }
                 finally
                 {
-                    ((IDisposable)_dataLock).Dispose();
+                    _dataLock.Dispose();
                 }
             }
             else
