@@ -216,7 +216,7 @@ internal partial class Module1
 	/// <summary>
 	/// _Allocate&lt;wstring&gt;: raw room for _Count strings.
 	/// </summary>
-	internal unsafe static std.br* aej(uint _Count, int __unnamed001)
+	internal unsafe static std.br* aej(uint _Count, int valueType)
 	{
 		return (std.br*)AllocateElements(_Count, 28u);
 	}
@@ -224,7 +224,7 @@ internal partial class Module1
 	/// <summary>
 	/// _Allocate&lt;wchar_t&gt;: raw room for _Count characters.
 	/// </summary>
-	internal unsafe static char* aek(uint _Count, int __unnamed001)
+	internal unsafe static char* aek(uint _Count, int valueType)
 	{
 		return (char*)AllocateElements(_Count, 2u);
 	}
@@ -233,7 +233,7 @@ internal partial class Module1
 	/// Copy-constructs [_First, _Last) into the raw memory at _Dest and returns the end of the
 	/// copies. If a copy fails, the ones already made are destroyed.
 	/// </summary>
-	internal unsafe static std.br* aeu(std.br* _First, std.br* _Last, std.br* _Dest, std.cu* _Al, int __unnamed004, std._Nonscalar_ptr_iterator_tag __unnamed005)
+	internal unsafe static std.br* aeu(std.br* _First, std.br* _Last, std.br* _Dest, std.cu* _Al, int valueType, std._Nonscalar_ptr_iterator_tag category)
 	{
 		std.br* next = _Dest;
 		try

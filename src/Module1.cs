@@ -557,7 +557,7 @@ internal partial class Module1
 		return self;
 	}
 
-	internal unsafe static void* @new(uint __unnamed000, [In] void* _Where)
+	internal unsafe static void* @new(uint size, [In] void* _Where)
 	{
 		return _Where;
 	}
@@ -810,7 +810,7 @@ internal partial class Module1
 			// construction finished, so a failed copy leaves the size unchanged.
 			if (!constructed)
 			{
-				delete((void*)dest, (void*)dest);
+				delete(dest, dest);
 			}
 		}
 		*(std.br**)((byte*)self + 4) = (std.br*)((byte*)*(std.br**)((byte*)self + 4) + 28);
@@ -992,9 +992,9 @@ internal partial class Module1
 		data[_Newsize] = '\0';
 	}
 
-	internal unsafe static void Deallocate(std.cs* self, char* _Ptr, uint __unnamed001)
+	internal unsafe static void Deallocate(std.cs* self, char* _Ptr, uint count)
 	{
-		delete((void*)_Ptr);
+		delete(_Ptr);
 	}
 
 	internal unsafe static uint VectorCapacity(std.cp* self)
@@ -1053,9 +1053,9 @@ internal partial class Module1
 		return grown;
 	}
 
-	internal unsafe static void Deallocate(std.cu* self, std.br* _Ptr, uint __unnamed001)
+	internal unsafe static void Deallocate(std.cu* self, std.br* _Ptr, uint count)
 	{
-		delete((void*)_Ptr);
+		delete(_Ptr);
 	}
 
 	internal unsafe static std.br* CopyAssignWideString(std.br* self, std.br* _Right)
@@ -1111,7 +1111,7 @@ internal partial class Module1
 
 	internal unsafe static uint AllocatorMaxSize(std.cs* self)
 	{
-		return 2147483647u;
+		return int.MaxValue;
 	}
 
 	internal unsafe static std.br* ForwardValue(std.br* _Val)
@@ -1141,7 +1141,7 @@ internal partial class Module1
 		{
 			if (!constructed)
 			{
-				delete((void*)_Pdest, (void*)_Pdest);
+				delete(_Pdest, _Pdest);
 			}
 		}
 	}
@@ -1164,7 +1164,7 @@ internal partial class Module1
 		{
 			if (!constructed)
 			{
-				delete((void*)_Pdest, (void*)_Pdest);
+				delete(_Pdest, _Pdest);
 			}
 		}
 	}
@@ -1223,7 +1223,7 @@ internal partial class Module1
 		{
 			if (!constructed)
 			{
-				delete((void*)_Ptr, (void*)_Ptr);
+				delete(_Ptr, _Ptr);
 			}
 		}
 	}
@@ -1251,7 +1251,7 @@ internal partial class Module1
 		{
 			if (!constructed)
 			{
-				delete((void*)_Ptr, (void*)_Ptr);
+				delete(_Ptr, _Ptr);
 			}
 		}
 	}
@@ -1278,7 +1278,7 @@ internal partial class Module1
 		return default(std._Nonscalar_ptr_iterator_tag);
 	}
 
-	internal unsafe static void DestroyRange(std.br* _First, std.br* _Last, std.cu* _Al, std._Nonscalar_ptr_iterator_tag __unnamed003)
+	internal unsafe static void DestroyRange(std.br* _First, std.br* _Last, std.cu* _Al, std._Nonscalar_ptr_iterator_tag category)
 	{
 		for (; _First != _Last; _First = (std.br*)((byte*)_First + 28))
 		{
@@ -1310,7 +1310,7 @@ internal partial class Module1
 		{
 			if (!constructed)
 			{
-				delete((void*)_Ptr, (void*)_Ptr);
+				delete(_Ptr, _Ptr);
 			}
 		}
 	}
@@ -1360,7 +1360,7 @@ internal partial class Module1
 		{
 			if (!constructed)
 			{
-				delete((void*)_Pdest, (void*)_Pdest);
+				delete(_Pdest, _Pdest);
 			}
 		}
 	}
@@ -1391,7 +1391,7 @@ internal partial class Module1
 		*(char*)self = '\0';
 		if ((flags & 1u) != 0u)
 		{
-			delete((void*)self);
+			delete(self);
 		}
 		return self;
 	}
@@ -1414,7 +1414,7 @@ internal partial class Module1
 		{
 			if (!constructed)
 			{
-				delete((void*)_Ptr, (void*)_Ptr);
+				delete(_Ptr, _Ptr);
 			}
 		}
 	}
@@ -2017,8 +2017,8 @@ internal partial class Module1
 		{
 			end++;
 		}
-		int length = (int)(end - _Ptr);
-		akg(self, _Ptr, (uint)length);
+		uint length = (uint)(end - _Ptr);
+		akg(self, _Ptr, length);
 		return self;
 	}
 
@@ -2197,7 +2197,7 @@ internal partial class Module1
 		{
 			if (!constructed)
 			{
-				delete((void*)dest, (void*)dest);
+				delete(dest, dest);
 			}
 		}
 		*(std.br**)((byte*)self + 4) = (std.br*)((byte*)*(std.br**)((byte*)self + 4) + 28);
@@ -2218,8 +2218,8 @@ internal partial class Module1
 		{
 			end++;
 		}
-		int length = (int)(end - _Ptr);
-		return akg(self, _Ptr, (uint)length);
+		uint length = (uint)(end - _Ptr);
+		return akg(self, _Ptr, length);
 	}
 
 	internal unsafe static std.cz* ConstructStringBase(std.cz* self, std.cq* _Al)
@@ -2373,9 +2373,9 @@ internal partial class Module1
 		}
 	}
 
-	internal unsafe static void Deallocate(std.cq* self, sbyte* _Ptr, uint __unnamed001)
+	internal unsafe static void Deallocate(std.cq* self, sbyte* _Ptr, uint count)
 	{
-		delete((void*)_Ptr);
+		delete(_Ptr);
 	}
 
 	internal unsafe static std.br* AppendWideString(std.br* self, std.br* _Right)
@@ -2651,7 +2651,7 @@ internal partial class Module1
 		return true;
 	}
 
-	internal unsafe static std.br* MoveRange(std.br* _First, std.br* _Last, std.br* _Dest, std._Nonscalar_ptr_iterator_tag __unnamed003)
+	internal unsafe static std.br* MoveRange(std.br* _First, std.br* _Last, std.br* _Dest, std._Nonscalar_ptr_iterator_tag category)
 	{
 		for (; _First != _Last; _First = (std.br*)((byte*)_First + 28))
 		{
@@ -2682,7 +2682,7 @@ internal partial class Module1
 		{
 			return (int)x;
 		}
-		return (int)(x & 65535u | 2147942400u);
+		return (int)(x & 0xFFFFu | 0x80070000u);
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
@@ -2952,7 +2952,7 @@ internal partial class Module1
 			{
 				Cleanup(self, null);
 			}
-			ThrowModuleLoadException(GetGcRoot((nh*)self), (Exception)null);
+			ThrowModuleLoadException(GetGcRoot((nh*)self), null);
 		}
 	}
 
