@@ -80,7 +80,7 @@ internal partial class Module1
 	[DllImport("msvcp100.dll", EntryPoint = "?_Throw_bad_cast@std@@YAXXZ", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
-	internal static extern unsafe void ThrowError([In] sbyte* _Message);
+	internal static extern unsafe void ThrowBadCast([In] sbyte* _Message);
 
 	[DllImport("KERNEL32.dll", EntryPoint = "MulDiv", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
@@ -120,12 +120,12 @@ internal partial class Module1
 	[DllImport("msvcp100.dll", EntryPoint = "?_Xlength_error@std@@YAXPBD@Z", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
-	internal static extern unsafe void ThrowErrorMessage([In] sbyte* _Message);
+	internal static extern unsafe void ThrowLengthError([In] sbyte* _Message);
 
 	[DllImport("msvcp100.dll", EntryPoint = "?_Throw_Cpp_error@std@@YAXH@Z", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
-	internal static extern unsafe void __CxxUnregisterExceptionObject([In] void* _Obj, [In] int _Code);
+	internal static extern unsafe void ThrowCppError([In] void* _Obj, [In] int _Code);
 
 	[DllImport("VCRUNTIME140_1.dll", EntryPoint = "__CxxQueryExceptionSize", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]

@@ -79,7 +79,7 @@ namespace GardaLin
         /// Go to this function when VLC append a video
         /// </summary>
         /// <param name="mediaWidth">Video width</param>
-        /// <param name="mediaHeight">Video height width</param>
+        /// <param name="mediaHeight">Video height</param>
         /// <param name="mediaFourcc">FourCC in VLC</param>
         public void onOpenVideo(int mediaWidth, int mediaHeight, uint mediaFourcc)
         {
